@@ -1,0 +1,9 @@
+using System;
+
+namespace PhotoInsight.Metadata.Interfaces
+{
+    public interface IMetadataReader
+    {
+        DateTime? GetShotDate(string path);
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Timers;
+
+namespace PhotoInsightCore.Disk
+{
+    /// <summary>
+    /// Polls the drives every 5 s from Start. A ready removable drive that the previous poll did
+    /// not see raises DiskInserted; the drives present at Start are the first poll.
+    /// </summary>
+    public class RemovableDiskDetector : IRemovableDiskDetector
+    {
+        private readonly Timer timer = new Timer(5000) {AutoReset = true};
+        private HashSet<string> previous;
+
+        public RemovableDiskDetector()
+        {
+            timer.Elapsed += (sender, args) => Poll();
+        }
+
+        public event Action<string> DiskInserted;
+
+        public void Start()
+        {
+            previous = GetRemovableDrives();
+            timer.Start();
+        }
+
+        private void Poll()
+        {
+            HashSet<string> current = GetRemovableDrives();
+            foreach (string rootPath in current.Except(previous))
+                DiskInserted?.Invoke(rootPath);
+            previous = current;
+        }
+
+        private static HashSet<string> GetRemovableDrives()
+        {
+            return new HashSet<string>(DriveInfo.GetDrives()
+                                                .Where(d => d.DriveType == DriveType.Removable && d.IsReady)
+                                                .Select(d => d.RootDirectory.FullName));
+        }
+    }
+}

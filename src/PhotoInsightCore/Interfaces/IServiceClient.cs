@@ -1,0 +1,7 @@
+namespace PhotoInsightCore.Interfaces
+{
+    public interface IServiceClient
+    {
+        void UpdateStatus(ServiceStatus.Operation operation);
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace PhotoInsightCore.Servers
+{
+    public interface ILicenseServer
+    {
+        event Action<LicenseMessage> LicenseChanged;
+
+        void Start();
+    }
+}

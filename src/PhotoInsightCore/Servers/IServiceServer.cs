@@ -1,0 +1,7 @@
+namespace PhotoInsightCore.Servers
+{
+    public interface IServiceServer
+    {
+        void Start();
+    }
+}

@@ -1,0 +1,30 @@
+namespace PhotoInsightCore.db
+{
+    /// <summary>The service's handle on the database; each call goes to Database.</summary>
+    public class DatabaseClient : IDatabase
+    {
+        private readonly Database database;
+
+        public DatabaseClient(Database database)
+        {
+            this.database = database;
+        }
+
+        public bool IsUpdating => database.IsUpdating;
+
+        public void Update(DatabaseOperation operation)
+        {
+            database.Update(operation);
+        }
+
+        public void Update(string includedFolder)
+        {
+            database.Update(includedFolder);
+        }
+
+        public void ScheduleFullUpdate()
+        {
+            database.ScheduleFullUpdate();
+        }
+    }
+}

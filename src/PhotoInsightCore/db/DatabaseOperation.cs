@@ -1,0 +1,9 @@
+namespace PhotoInsightCore.db
+{
+    public enum DatabaseOperation
+    {
+        Update,
+        Cleanup,
+        FullUpdate
+    }
+}

@@ -4,17 +4,13 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.Data.Sqlite;
-using NLog;
 using PhotoInsight.Metadata.Interfaces;
 using PhotoInsightCore.Disk;
 using PhotoInsightCore.Extensions;
 
 namespace PhotoInsightCore.db
 {
-    /// <summary>
-    /// Keeps the Image table in step with the files below the included folders. One update runs
-    /// at a time; the others wait for it.
-    /// </summary>
+    /// <summary>One update runs at a time; the others wait for it.</summary>
     public class Database : IDatabase
     {
         private readonly object updateLock = new object();
@@ -22,7 +18,6 @@ namespace PhotoInsightCore.db
         private readonly IMetadataReader metadataReader;
         private readonly IExifToolReader exifToolReader;
         private volatile bool isUpdating;
-        private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
         public Database(DatabaseLoader databaseLoader,
                         IRemovableDiskDetector removableDiskDetector,
@@ -60,7 +55,6 @@ namespace PhotoInsightCore.db
                         if (operation == DatabaseOperation.FullUpdate)
                             ReadFlaggedShotDates(connection);
                     }
-                    Logger.Debug($"{operation} done");
                 }
                 finally
                 {

@@ -1,6 +1,5 @@
 namespace PhotoInsightCore.db
 {
-    /// <summary>The service's handle on the database; each call goes to Database.</summary>
     public class DatabaseClient : IDatabase
     {
         private readonly Database database;

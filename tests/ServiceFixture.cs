@@ -46,8 +46,6 @@ namespace PhotoInsightService.Tests
                       }, 60);
         }
 
-        public DatabaseLoader Loader => IocMapping.Instance.Container.GetInstance<DatabaseLoader>();
-
         /// <summary>A new folder holding the given test images.</summary>
         public string NewFolder(params string[] images)
         {
@@ -61,7 +59,7 @@ namespace PhotoInsightService.Tests
         /// <summary>Runs text with values bound to $0, $1, …; returns the first column of the first row.</summary>
         public object Sql(string text, params object[] values)
         {
-            using (SqliteConnection connection = Loader.Open())
+            using (SqliteConnection connection = IocMapping.Instance.Container.GetInstance<DatabaseLoader>().Open())
             using (SqliteCommand command = connection.CreateCommand())
             {
                 command.CommandText = text;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net.Sockets;
+using System.Threading;
 using PhotoInsightCore.Disk;
 using Xunit;
 using static PhotoInsightService.Tests.ServiceFixture;
@@ -11,6 +12,7 @@ namespace PhotoInsightService.Tests
     [Collection("Service")]
     public class ServiceTests
     {
+        private const string ExifDate = "2019-05-04 13:14:15";
         private readonly ServiceFixture service;
 
         public ServiceTests(ServiceFixture service)
@@ -20,7 +22,7 @@ namespace PhotoInsightService.Tests
 
         private string ShotDate(string path) => service.Sql("SELECT ShotDate FROM Image WHERE Path = $0", path) as string;
 
-        private bool HasRow(string path) => service.Sql("SELECT COUNT(*) FROM Image WHERE Path = $0", path) is long n && n == 1;
+        private bool HasRow(string path) => (long) service.Sql("SELECT COUNT(*) FROM Image WHERE Path = $0", path) == 1;
 
         private string Include(params string[] images)
         {
@@ -43,16 +45,15 @@ namespace PhotoInsightService.Tests
         [Fact]
         public void PeriodicUpdateAddsImagesWithShotDatesAndDropsDeletedOnes()
         {
-            string folder = Include("exif.jpg", "xmp.jpg");
-            string exif = Path.Combine(folder, "exif.jpg"), xmp = Path.Combine(folder, "xmp.jpg");
+            string exif = Include("exif.jpg", "xmp.jpg") + "/exif.jpg", xmp = exif.Replace("exif.jpg", "xmp.jpg");
             WaitUntil(() => HasRow(exif) && HasRow(xmp));
-            Assert.Equal("2019-05-04 13:14:15", ShotDate(exif));
+            Assert.Equal(ExifDate, ShotDate(exif));
             Assert.Equal("2020-06-07 08:09:10", ShotDate(xmp));
 
             Send(31419, "{\"Op\":\"UpdatePeriodDisabled\"}");
-            System.Threading.Thread.Sleep(1500);
+            Thread.Sleep(1500);
             File.Delete(exif);
-            System.Threading.Thread.Sleep(3000);
+            Thread.Sleep(3000);
             Assert.True(HasRow(exif));
             Send(31419, "{\"Op\":\"UpdatePeriodEnabled\"}");
             WaitUntil(() => !HasRow(exif));
@@ -61,7 +62,7 @@ namespace PhotoInsightService.Tests
         [Fact]
         public void UpdateSkipsExcludedFoldersAndKeepsRowsOfMissingFolders()
         {
-            string folder = Include(), missing = Include("exif.jpg"), excluded = Path.Combine(folder, "ex");
+            string folder = Include(), missing = Include("exif.jpg"), excluded = folder + "/ex";
             WaitUntil(() => HasRow(missing + "/exif.jpg"));
             Directory.Move(missing, folder + "/unplugged");
             service.Sql("INSERT INTO ExcludedFolder(Path) VALUES($0)", excluded);
@@ -73,22 +74,22 @@ namespace PhotoInsightService.Tests
         }
 
         [Fact]
-        public void SettingsServerSkipsBadMessagesAndCleansUp()
+        public void SettingsServerLogsBadMessagesAndCleansUp()
         {
             string deleted = Include("exif.jpg"), excluded = Include("exif.jpg");
-            WaitUntil(() => HasRow(Path.Combine(deleted, "exif.jpg")) && HasRow(Path.Combine(excluded, "exif.jpg")));
-
-            string logFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs", "PhotoInsightService.log");
+            WaitUntil(() => HasRow(deleted + "/exif.jpg") && HasRow(excluded + "/exif.jpg"));
+            string logFile = AppDomain.CurrentDomain.BaseDirectory + "/logs/PhotoInsightService.log";
             long logged = new FileInfo(logFile).Length;
+
             Send(31419, "not json");
             Send(31419, "{\"Op\":\"NoSuchOperation\"}");
             service.Sql("DELETE FROM IncludedFolder WHERE Path = $0", deleted);
             Send(31419, "{\"Op\":\"IncludedFolderDeleted\"}");
-            WaitUntil(() => !HasRow(Path.Combine(deleted, "exif.jpg")));
-
+            WaitUntil(() => !HasRow(deleted + "/exif.jpg"));
             service.Sql("INSERT INTO ExcludedFolder(Path) VALUES($0)", excluded);
             Send(31419, "{\"Op\":\"ExcludedFolderAdded\"}");
-            WaitUntil(() => !HasRow(Path.Combine(excluded, "exif.jpg")));
+            WaitUntil(() => !HasRow(excluded + "/exif.jpg"));
+
             string log = File.ReadAllText(logFile).Substring((int) logged);
             Assert.Contains("NoSuchOperation", log);
             Assert.Contains("Unexpected character encountered while parsing value: n", log);
@@ -97,23 +98,18 @@ namespace PhotoInsightService.Tests
         [Fact]
         public void FullUpdatesReadFlaggedShotDatesAgain()
         {
-            string one = Include("exif.jpg"), other = Include("exif.jpg");
-            string image = Path.Combine(one, "exif.jpg"), otherImage = Path.Combine(other, "exif.jpg");
-            WaitUntil(() => HasRow(image) && HasRow(otherImage));
-            Action<string> spoil = path => service.Sql("UPDATE Image SET ShotDate = 'stale' WHERE Path = $0", path);
+            string one = Include("exif.jpg"), image = one + "/exif.jpg", other = Include("exif.jpg") + "/exif.jpg";
+            WaitUntil(() => HasRow(image) && HasRow(other));
+            service.Sql("UPDATE Image SET ShotDate = 'stale' WHERE Path IN ($0, $1)", image, other);
 
-            spoil(image);
-            spoil(otherImage);
             Send(31419, $"{{\"Op\":\"IncludedFolderFullUpdate\",\"IncludedFolders\":[\"{one}\"]}}");
-            WaitUntil(() => ShotDate(image) == "2019-05-04 13:14:15");
-            Assert.Equal("stale", ShotDate(otherImage));
-
+            WaitUntil(() => ShotDate(image) == ExifDate);
+            Assert.Equal("stale", ShotDate(other));
             Send(31419, "{\"Op\":\"FullUpdateRequested\"}");
-            WaitUntil(() => ShotDate(otherImage) == "2019-05-04 13:14:15");
-
-            spoil(image);
+            WaitUntil(() => ShotDate(other) == ExifDate);
+            service.Sql("UPDATE Image SET ShotDate = 'stale' WHERE Path = $0", image);
             Send(31420, "{\"Op\":\"Registered\"}");
-            WaitUntil(() => ShotDate(image) == "2019-05-04 13:14:15");
+            WaitUntil(() => ShotDate(image) == ExifDate);
             Assert.Equal(0L, service.Sql("SELECT FullUpdate FROM Image WHERE Path = $0", image));
         }
 
@@ -126,7 +122,7 @@ namespace PhotoInsightService.Tests
             {
                 WaitUntil(() => HasRow(image));
                 service.Sql("UPDATE Image SET ShotDate = 'stale', FullUpdate = 1 WHERE Path = $0", image);
-                WaitUntil(() => ShotDate(image) == "2019-05-04 13:14:15");
+                WaitUntil(() => ShotDate(image) == ExifDate);
                 Assert.False(DirectoryHelper.TryInitAccess(out string[] invalids));
                 Assert.Equal(new[] {"//nohost/photos"}, invalids);
             }

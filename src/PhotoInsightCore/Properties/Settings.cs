@@ -1,9 +1,11 @@
+using System.Configuration;
+
 namespace PhotoInsightCore.Properties {
     
     
-    internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
+    internal sealed partial class Settings : ApplicationSettingsBase {
         
-        private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+        private static Settings defaultInstance = ((Settings)(ApplicationSettingsBase.Synchronized(new Settings())));
         
         public Settings() {
             // Mono saves a user-scoped setting that still has its default value as empty; set
@@ -17,8 +19,8 @@ namespace PhotoInsightCore.Properties {
             }
         }
         
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        [UserScopedSettingAttribute()]
+        [DefaultSettingValueAttribute("True")]
         public bool UpgradeRequired {
             get {
                 return ((bool)(this["UpgradeRequired"]));
@@ -28,8 +30,8 @@ namespace PhotoInsightCore.Properties {
             }
         }
         
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("PhotoInsight.db")]
+        [UserScopedSettingAttribute()]
+        [DefaultSettingValueAttribute("PhotoInsight.db")]
         public string DatabaseName {
             get {
                 return ((string)(this["DatabaseName"]));
@@ -39,8 +41,8 @@ namespace PhotoInsightCore.Properties {
             }
         }
         
-        [global::System.Configuration.ApplicationScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("3600")]
+        [ApplicationScopedSettingAttribute()]
+        [DefaultSettingValueAttribute("3600")]
         public int NetworkShareReindexPeriod {
             get {
                 return ((int)(this["NetworkShareReindexPeriod"]));

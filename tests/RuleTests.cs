@@ -52,6 +52,7 @@ namespace PhotoInsightService.Tests
                 scheduler.Start();
                 ServiceFixture.WaitUntil(() => calls > 0, 5);
                 scheduler.Stop();
+                Thread.Sleep(200);
                 int stopped = calls;
                 Thread.Sleep(1500);
                 Assert.False(scheduler.IsStarted);

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 using NLog;
 
 namespace PhotoInsightCore.Interfaces
@@ -29,10 +27,7 @@ namespace PhotoInsightCore.Interfaces
                 using (var client = new TcpClient())
                 {
                     client.Connect(IPAddress.Loopback, port);
-                    using (var writer = new StreamWriter(client.GetStream()))
-                    {
-                        writer.Write(JsonConvert.SerializeObject(new ServiceStatus {Op = operation}, new StringEnumConverter()));
-                    }
+                    ServiceStatus.Write(client.GetStream(), operation);
                 }
             }
             catch (Exception e) when (e is SocketException || e is IOException)

@@ -1,7 +1,4 @@
-using System.IO;
 using System.Net.Sockets;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 using PhotoInsightCore.Interfaces;
 
 namespace PhotoInsightCore.Servers
@@ -15,10 +12,7 @@ namespace PhotoInsightCore.Servers
 
         protected override void Serve(NetworkStream stream)
         {
-            using (var writer = new StreamWriter(stream))
-            {
-                writer.Write(JsonConvert.SerializeObject(new ServiceStatus {Op = ServiceClient.LastStatus}, new StringEnumConverter()));
-            }
+            ServiceStatus.Write(stream, ServiceClient.LastStatus);
         }
     }
 }

@@ -281,7 +281,9 @@ namespace PhotoInsightService
                 ApplicationRestartRecoveryManager.ApplicationRecoveryInProgress();
                 // Pings every 1000 ms, well inside the 5000 ms interval, while the dump is
                 // written.
-                var timer = new System.Timers.Timer(1000) {AutoReset = true};
+                // Disposed when the try block is left, so the pings stop even if the dump or the log
+                // throws.
+                using var timer = new System.Timers.Timer(1000) {AutoReset = true};
                 timer.Elapsed += (s, e) =>
                                  {
                                      ApplicationRestartRecoveryManager.ApplicationRecoveryInProgress();

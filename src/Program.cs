@@ -54,7 +54,9 @@ namespace PhotoInsightService
                         Logger.Info("Restart PhotoInsight service v" + version.ToString(3));
                         using (var sc = new ServiceController(Settings.Default.ServiceName))
                         {
-                            sc.Stop();
+                            // A service that is already stopped takes no Stop, so it is only started.
+                            if (sc.Status != ServiceControllerStatus.Stopped)
+                                sc.Stop();
                             // Blocks with no timeout until the service reports Stopped. Calling
                             // Start on a service that has not stopped would throw.
                             sc.WaitForStatus(ServiceControllerStatus.Stopped);

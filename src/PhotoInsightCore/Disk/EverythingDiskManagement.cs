@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Timers;
 using PhotoInsightCore.db;
 using PhotoInsightCore.Extensions;
 
@@ -11,14 +10,13 @@ namespace PhotoInsightCore.Disk
     public class EverythingDiskManagement : IEverythingDiskManagement
     {
         private readonly DatabaseLoader databaseLoader;
-        private readonly Timer timer;
+        private readonly Scheduler scheduler;
 
         public EverythingDiskManagement(DatabaseLoader databaseLoader)
         {
             this.databaseLoader = databaseLoader;
-            timer = new Timer(Properties.Settings.Default.NetworkShareReindexPeriod * 1000.0) {AutoReset = true};
-            timer.Elapsed += (sender, args) => Reindex();
-            timer.Start();
+            scheduler = new Scheduler(Reindex, Properties.Settings.Default.NetworkShareReindexPeriod);
+            scheduler.Start();
         }
 
         public event Action<string> NetworkShareReindexed;

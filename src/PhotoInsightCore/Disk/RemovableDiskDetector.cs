@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Timers;
 
 namespace PhotoInsightCore.Disk
 {
@@ -12,12 +11,12 @@ namespace PhotoInsightCore.Disk
     /// </summary>
     public class RemovableDiskDetector : IRemovableDiskDetector
     {
-        private readonly Timer timer = new Timer(5000) {AutoReset = true};
+        private readonly Scheduler scheduler;
         private HashSet<string> previous;
 
         public RemovableDiskDetector()
         {
-            timer.Elapsed += (sender, args) => Poll();
+            scheduler = new Scheduler(Poll, 5);
         }
 
         public event Action<string> DiskInserted;
@@ -25,7 +24,7 @@ namespace PhotoInsightCore.Disk
         public void Start()
         {
             previous = GetRemovableDrives();
-            timer.Start();
+            scheduler.Start();
         }
 
         private void Poll()

@@ -53,7 +53,7 @@ namespace PhotoInsightService
             Start(Properties.Settings.Default.UpdatePeriod);
         }
 
-        private void Start(int timeoutInSeconds)
+        private void Start(int updatePeriodInSeconds)
         {
             Logger.Warn($"Startup");
             // With AutoLog set in the constructor, service start and stop entries go to the
@@ -121,7 +121,7 @@ namespace PhotoInsightService
             UpdateDatabasePrivilegeIfNeeded(databaseLoader.GetPath());
             Logger.Warn($"Database privilege updated");
             // OnUpdate is the scheduler's callback, and the period is in seconds.
-            scheduler = new Scheduler(OnUpdate, timeoutInSeconds);
+            scheduler = new Scheduler(OnUpdate, updatePeriodInSeconds);
             scheduler.Start();
             Logger.Warn($"Scheduler started");
             IocMapping.Instance.Container.GetInstance<IServiceServer>().Start();

@@ -55,37 +55,37 @@ namespace PhotoInsightService
 
         private void Start(int updatePeriodInSeconds)
         {
-            Logger.Warn($"Startup");
+            Logger.Warn("Startup");
             // With AutoLog set in the constructor, service start and stop entries go to the
             // Application event log.
             EventLog.Log = "Application";
             EverythingState.DateFormatOverride = "yyyyMMddTHH:mm:ss";
             serviceClient = new ServiceClient(31418);
             serviceClient.UpdateStatus(ServiceStatus.Operation.StartServiceClient);
-            Logger.Warn($"Service client started");
+            Logger.Warn("Service client started");
             // The container must be initialized before any GetInstance or GetAllInstances call
             // below.
             IocMapping.Instance.Initialize(true);
-            Logger.Warn($"Ioc initialized");
+            Logger.Warn("Ioc initialized");
             serviceClient.UpdateStatus(ServiceStatus.Operation.StartIocContainer);
             // This runs before the database folder is made because that path comes from the core
             // DatabaseName setting, which the upgrade may carry over.
             UpgradeSettingsIfNeeded();
-            Logger.Warn($"Settings upgraded");
+            Logger.Warn("Settings upgraded");
             CreateDataBaseFolderIfNeeded();
-            Logger.Warn($"Database folder created");
+            Logger.Warn("Database folder created");
             var databaseLoader = new DatabaseLoader(IocMapping.Instance.Container.GetAllInstances<IDatabaseUpgrader>());
             // The handler is attached only while validation runs, so only an upgrade started here
             // reports BeginUpgradeDatabase.
             databaseLoader.UpgradeStarted += OnDatabaseUpgrade;
             DatabaseValidator.IsValid(databaseLoader);
             databaseLoader.UpgradeStarted -= OnDatabaseUpgrade;
-            Logger.Warn($"Database upgraded");
+            Logger.Warn("Database upgraded");
             serviceClient.UpdateStatus(ServiceStatus.Operation.BeginValidateDatabase);
             // The crash handlers take effect from here on. A failure in the steps above propagates
             // out of OnStart.
             RegisterEvents();
-            Logger.Warn($"Registered events");
+            Logger.Warn("Registered events");
             // This runs off the startup path so a slow or unreachable share does not delay start.
             // The result is only logged.
             Task.Run(() =>
@@ -99,7 +99,7 @@ namespace PhotoInsightService
                      });
             IRemovableDiskDetector removableDiskDetector = IocMapping.Instance.Container.GetInstance<IRemovableDiskDetector>();
             removableDiskDetector.Start();
-            Logger.Warn($"Disk detector started");
+            Logger.Warn("Disk detector started");
             everythingDiskManagement = IocMapping.Instance.Container.GetInstance<IEverythingDiskManagement>();
             everythingDiskManagement.NetworkShareReindexed += OnNetworkShareReindexed;
             settingsServer = IocMapping.Instance.Container.GetInstance<ISettingsServer>();
@@ -108,22 +108,22 @@ namespace PhotoInsightService
             licenseServer = IocMapping.Instance.Container.GetInstance<ILicenseServer>();
             licenseServer.LicenseChanged += OnLicenseChanged;
             licenseServer.Start();
-            Logger.Warn($"License server started");
+            Logger.Warn("License server started");
             // This needs settingsServer resolved above, because a first run resets settings
             // through it.
             InitializeDefaultSettings();
-            Logger.Warn($"Default settings");
+            Logger.Warn("Default settings");
             database = new DatabaseClient(new Database(databaseLoader,
                                                        removableDiskDetector,
                                                        IocMapping.Instance.Container.GetInstance<IMetadataReader>(),
                                                        IocMapping.Instance.Container.GetInstance<IExifToolReader>()));
-            Logger.Warn($"Database opened");
+            Logger.Warn("Database opened");
             UpdateDatabasePrivilegeIfNeeded(databaseLoader.GetPath());
-            Logger.Warn($"Database privilege updated");
+            Logger.Warn("Database privilege updated");
             // OnUpdate is the scheduler's callback, and the period is in seconds.
             scheduler = new Scheduler(OnUpdate, updatePeriodInSeconds);
             scheduler.Start();
-            Logger.Warn($"Scheduler started");
+            Logger.Warn("Scheduler started");
             IocMapping.Instance.Container.GetInstance<IServiceServer>().Start();
             // EndValidateDatabase is reported only after every component has started.
             serviceClient.UpdateStatus(ServiceStatus.Operation.EndValidateDatabase);

@@ -32,7 +32,7 @@ namespace PhotoInsightService
             Installers.Add(service);
         }
 
-        protected override void OnAfterInstall(System.Collections.IDictionary savedStated)
+        protected override void OnAfterInstall(System.Collections.IDictionary savedState)
         {
         }
     }
